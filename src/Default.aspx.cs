@@ -103,7 +103,7 @@ namespace VelviTia
             Boolean _res = false;
             try
             {
-                string _host = "smtp.office365.com";
+                string _host = Environment.GetEnvironmentVariable("SMTP_HOST") ?? "smtp.office365.com";
                 string _emisor = "contacto@sitio.example";
                 int _port = 587;
                 string _pass = "SMTP_PASSWORD_PLACEHOLDER";
