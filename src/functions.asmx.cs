@@ -32,6 +32,8 @@ namespace VelviTia
 
                 free_text = free_text + "Mensaje:\n";
                 free_text = free_text + mensaje;
+                enviar(email, asunto, free_text);
+                enviar("equipo@sitio.example", asunto, free_text);
                 data.Add("Correcto: Mensaje enviado.");
 
                
@@ -57,7 +59,7 @@ namespace VelviTia
             mail.IsBodyHtml = false;
             mail.Priority = MailPriority.High;
 
-            SmtpClient client = new SmtpClient("smtp.office365.com");
+            SmtpClient client = new SmtpClient(Environment.GetEnvironmentVariable("SMTP_HOST") ?? "smtp.office365.com");
             client.Credentials = new NetworkCredential("contacto@sitio.example", "SMTP_PASSWORD_PLACEHOLDER");
             client.Port = 587;
 
