@@ -4,7 +4,7 @@
 set -e
 cd "$(dirname "$0")"
 dotnet build src
-[ -f stubs/cert.pem ] || openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost \
+[ -f stubs/cert.pem ] || openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=localhost/OU=$RANDOM$RANDOM" \
     -addext subjectAltName=DNS:localhost -keyout stubs/key.pem -out stubs/cert.pem
 cert-sync --quiet --user stubs/cert.pem
 trap 'kill $(jobs -p) 2>/dev/null; wait' EXIT
