@@ -78,7 +78,7 @@ namespace VelviTia
 
            
             SmtpClient client = new SmtpClient("smtp.office365.com");
-            client.Credentials = new NetworkCredential("contacto@sitio.example", "SMTP_PASSWORD_PLACEHOLDER");
+            client.Credentials = new NetworkCredential("contacto@sitio.example", Environment.GetEnvironmentVariable("SMTP_PASSWORD"));
             client.Port = 587;
             
             client.EnableSsl = true;
@@ -106,7 +106,7 @@ namespace VelviTia
                 string _host = Environment.GetEnvironmentVariable("SMTP_HOST") ?? "smtp.office365.com";
                 string _emisor = "contacto@sitio.example";
                 int _port = 587;
-                string _pass = "SMTP_PASSWORD_PLACEHOLDER";
+                string _pass = Environment.GetEnvironmentVariable("SMTP_PASSWORD");
                 string emailTemplateFilePath = Server.MapPath("~/assets/email/EmailText.txt");
                 MailDefinition md = new MailDefinition();
                 md.BodyFileName = emailTemplateFilePath;

@@ -60,7 +60,7 @@ namespace VelviTia
             mail.Priority = MailPriority.High;
 
             SmtpClient client = new SmtpClient(Environment.GetEnvironmentVariable("SMTP_HOST") ?? "smtp.office365.com");
-            client.Credentials = new NetworkCredential("contacto@sitio.example", "SMTP_PASSWORD_PLACEHOLDER");
+            client.Credentials = new NetworkCredential("contacto@sitio.example", Environment.GetEnvironmentVariable("SMTP_PASSWORD"));
             client.Port = 587;
 
             client.EnableSsl = true;
