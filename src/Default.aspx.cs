@@ -138,7 +138,7 @@ namespace VelviTia
             }
             catch (Exception)
             {
-                _res = false;
+                throw;
             }
 
 

@@ -88,6 +88,16 @@ namespace VelviTia.Tests
         }
 
         [Fact]
+        public async Task Pagina_EnvioFallido_MuestraElErrorYNoEnvia()
+        {
+            var marca = Guid.NewGuid().ToString("N");
+            var html = await EnviaFormulario("Ana " + marca, "ana", "Hola " + marca);
+            Assert.Matches("<span id=\"lblError\">[^<]+</span>", html);
+            Assert.DoesNotContain("AlertaGeneral('", html);
+            Assert.Empty(Correos(marca));
+        }
+
+        [Fact]
         public async Task Servicio_EnviaCorreoAlRemitenteYCopiaAlEquipo()
         {
             var marca = Guid.NewGuid().ToString("N");
