@@ -127,12 +127,15 @@ namespace VelviTia
                 MailMessage msg;
                 msg = md.CreateMailMessage(para, replacements, listaCorreo);
 
-                SmtpClient smtp = new SmtpClient();
-                smtp.Credentials = new NetworkCredential(_emisor, _pass);
-                smtp.Host = _host;//Direccion del servidor smpt
-                smtp.Port = _port;//puerto de comunicación del servidor
-                smtp.EnableSsl = true;//para comunicación ssl
-                smtp.Send(msg); //envio del correo
+                using (msg)
+                using (SmtpClient smtp = new SmtpClient())
+                {
+                    smtp.Credentials = new NetworkCredential(_emisor, _pass);
+                    smtp.Host = _host;//Direccion del servidor smpt
+                    smtp.Port = _port;//puerto de comunicación del servidor
+                    smtp.EnableSsl = true;//para comunicación ssl
+                    smtp.Send(msg); //envio del correo
+                }
                 _res = true;
 
             }

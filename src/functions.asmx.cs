@@ -59,12 +59,15 @@ namespace VelviTia
             mail.IsBodyHtml = false;
             mail.Priority = MailPriority.High;
 
-            SmtpClient client = new SmtpClient(Environment.GetEnvironmentVariable("SMTP_HOST") ?? "smtp.office365.com");
-            client.Credentials = new NetworkCredential("contacto@sitio.example", Environment.GetEnvironmentVariable("SMTP_PASSWORD"));
-            client.Port = 587;
+            using (mail)
+            using (SmtpClient client = new SmtpClient(Environment.GetEnvironmentVariable("SMTP_HOST") ?? "smtp.office365.com"))
+            {
+                client.Credentials = new NetworkCredential("contacto@sitio.example", Environment.GetEnvironmentVariable("SMTP_PASSWORD"));
+                client.Port = 587;
 
-            client.EnableSsl = true;
-            client.Send(mail);
+                client.EnableSsl = true;
+                client.Send(mail);
+            }
         }
     }
 }
