@@ -52,7 +52,7 @@ namespace VelviTia
                 if (this.EnviaHTMLEmail(txtNombre.Value, txtEmail.Value, "ValvoZo Contacto.", DateTime.Now.ToString(), "ValvoZo Contacto.", free_text))
                   
                 {
-                    bool _mail = this.EnviaHTMLEmail(txtNombre.Value, "equipo@sitio.example", "ValvoZo Contacto.", DateTime.Now.ToString(), "ValvoZo Contacto.", free_text);
+                    this.EnviaHTMLEmail(txtNombre.Value, "equipo@sitio.example", "ValvoZo Contacto.", DateTime.Now.ToString(), "ValvoZo Contacto.", free_text);
                     txtNombre.Value = "";
                     txtEmail.Value = "";
                     txtMensaje.Value = "";
