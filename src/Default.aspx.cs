@@ -122,12 +122,7 @@ namespace VelviTia
                 replacements.Add("<%contenido%>", HttpUtility.HtmlEncode(contenido));
                
 
-                System.Web.UI.WebControls.Button listaCorreo = new System.Web.UI.WebControls.Button();
-
-                MailMessage msg;
-                msg = md.CreateMailMessage(para, replacements, listaCorreo);
-
-                using (msg)
+                using (MailMessage msg = md.CreateMailMessage(para, replacements, new System.Web.UI.WebControls.Button()))
                 using (SmtpClient smtp = new SmtpClient())
                 {
                     smtp.Credentials = new NetworkCredential(_emisor, _pass);
