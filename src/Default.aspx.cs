@@ -100,47 +100,35 @@ namespace VelviTia
 
         public bool EnviaHTMLEmail(string nombre, string para, string asunto, string fechaenvio, string titulo, string contenido)
         {
-            Boolean _res = false;
-            try
+            string _host = Environment.GetEnvironmentVariable("SMTP_HOST") ?? "smtp.office365.com";
+            string _emisor = "contacto@sitio.example";
+            int _port = 587;
+            string _pass = Environment.GetEnvironmentVariable("SMTP_PASSWORD");
+            string emailTemplateFilePath = Server.MapPath("~/assets/email/EmailText.txt");
+            MailDefinition md = new MailDefinition();
+            md.BodyFileName = emailTemplateFilePath;
+
+            md.Subject = asunto; //Asunto
+            md.From = _emisor;
+            md.IsBodyHtml = true;
+
+            ListDictionary replacements = new ListDictionary();
+            replacements.Add("<%receptor%>", HttpUtility.HtmlEncode(nombre));
+            replacements.Add("<%fechahora%>", HttpUtility.HtmlEncode(fechaenvio));
+            replacements.Add("<%titulo%>", HttpUtility.HtmlEncode(titulo));
+            replacements.Add("<%contenido%>", HttpUtility.HtmlEncode(contenido));
+           
+
+            using (MailMessage msg = md.CreateMailMessage(para, replacements, new System.Web.UI.WebControls.Button()))
+            using (SmtpClient smtp = new SmtpClient())
             {
-                string _host = Environment.GetEnvironmentVariable("SMTP_HOST") ?? "smtp.office365.com";
-                string _emisor = "contacto@sitio.example";
-                int _port = 587;
-                string _pass = Environment.GetEnvironmentVariable("SMTP_PASSWORD");
-                string emailTemplateFilePath = Server.MapPath("~/assets/email/EmailText.txt");
-                MailDefinition md = new MailDefinition();
-                md.BodyFileName = emailTemplateFilePath;
-
-                md.Subject = asunto; //Asunto
-                md.From = _emisor;
-                md.IsBodyHtml = true;
-
-                ListDictionary replacements = new ListDictionary();
-                replacements.Add("<%receptor%>", HttpUtility.HtmlEncode(nombre));
-                replacements.Add("<%fechahora%>", HttpUtility.HtmlEncode(fechaenvio));
-                replacements.Add("<%titulo%>", HttpUtility.HtmlEncode(titulo));
-                replacements.Add("<%contenido%>", HttpUtility.HtmlEncode(contenido));
-               
-
-                using (MailMessage msg = md.CreateMailMessage(para, replacements, new System.Web.UI.WebControls.Button()))
-                using (SmtpClient smtp = new SmtpClient())
-                {
-                    smtp.Credentials = new NetworkCredential(_emisor, _pass);
-                    smtp.Host = _host;//Direccion del servidor smpt
-                    smtp.Port = _port;//puerto de comunicación del servidor
-                    smtp.EnableSsl = true;//para comunicación ssl
-                    smtp.Send(msg); //envio del correo
-                }
-                _res = true;
-
+                smtp.Credentials = new NetworkCredential(_emisor, _pass);
+                smtp.Host = _host;//Direccion del servidor smpt
+                smtp.Port = _port;//puerto de comunicación del servidor
+                smtp.EnableSsl = true;//para comunicación ssl
+                smtp.Send(msg); //envio del correo
             }
-            catch (Exception)
-            {
-                throw;
-            }
-
-
-            return _res;
+            return true;
         }
 
     }
