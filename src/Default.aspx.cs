@@ -123,7 +123,7 @@ namespace VelviTia
             using (SmtpClient smtp = new SmtpClient())
             {
                 smtp.Credentials = new NetworkCredential(_emisor, _pass);
-                smtp.Host = _host;//Direccion del servidor smpt
+                smtp.Host = _host;//Direccion del servidor smtp
                 smtp.Port = _port;//puerto de comunicación del servidor
                 smtp.EnableSsl = true;//para comunicación ssl
                 smtp.Send(msg); //envio del correo
